@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+
+namespace UccSipPhone
+{
+    [DataContract()]
+    public partial class UccSipVideoFormat : IDisposable
+    {
+      public unsafe UccSipVideoFormat(pjmedia_video_format_detail* formatDetail)
+      {
+        Init(formatDetail);
+      }
+
+      ~UccSipVideoFormat()
+      {
+        // Call the Dispose function
+        Dispose(false);
+      }
+
+
+      // Get Methods
+      [DataMember()]
+      public int Width => m_width;
+      [DataMember()]
+      public int Height => m_height;
+      [DataMember()]
+      public int FpsNum => m_fpsNum;
+      [DataMember()]
+      public int FpsDenum => m_fpsDenum;
+      [DataMember()]
+      public float Fps
+      {
+        get
+        {
+          if (m_fpsDenum == 0) return (float)m_fpsNum;
+          else return (((float)m_fpsNum) / ((float)m_fpsDenum));
+        }
+      }
+      [DataMember()]
+      public uint BpsAverage => m_bpsAverage;
+      [DataMember()]
+      public uint BpsMax => m_bpsMax;
+      // 
+      public override string ToString()
+      {
+        return (string.Format("{0} x {1}, {2:0.#} fps", m_width, m_height, Fps));
+      }
+
+      protected virtual void Dispose(bool disposing)
+      {
+        // Nothing to release
+      }
+      //////////////////
+      // Member variables
+      //////////////////
+      int m_width;
+      int m_height;
+      int m_fpsNum;
+      int m_fpsDenum;
+      uint m_bpsAverage;
+      uint m_bpsMax;
+      public void Dispose()
+      {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+      }
+    }
+
+    [DataContract()]
+    public partial class UccSipVideoDevice : IDisposable
+    {
+      // Video device information
+      public unsafe UccSipVideoDevice(pjmedia_vid_dev_info* deviceInfo, int deviceId)
+      {
+        Init(deviceInfo, deviceId);
+      }
+      ~UccSipVideoDevice()
+      {
+        // Call the Dispose function
+        Dispose(false);
+      }
+
+      // Get Methods
+      [DataMember()]
+      public int DeviceId => m_deviceId;
+      [DataMember()]
+      public bool IsCaptureDevice => m_isCaptureDevice;
+      [DataMember()]
+      public bool IsRenderDevice => m_isRenderDevice;
+      [DataMember()]
+      public bool IsScreenCaptureDevice => m_isScreenCaptureDevice;
+      [DataMember()]
+      public int Index => m_monitorIndex;
+      [DataMember()]
+      public bool IsTestPictureDevice => m_isTestPictureDevice;
+      [DataMember()]
+      public int XOffset => m_xOffset;
+      [DataMember()]
+      public int YOffset => m_yOffset;
+      [DataMember()]
+      public string Name => m_name;
+      [DataMember()]
+      public string LocalizedName { get => m_localizedName; set => m_localizedName = value; }
+      [DataMember()]
+      public string Driver => m_driver;
+      [DataMember()]
+      public List<UccSipVideoFormat> VideoFormatsAll =>
+         (new List<UccSipVideoFormat>(m_videoFormatsAll));
+      [DataMember()]
+      public List<UccSipVideoFormat> VideoFormats =>
+         (new List<UccSipVideoFormat>(m_videoFormatsFiltered));
+      //
+      public override string ToString()
+      {
+        if (!string.IsNullOrEmpty(m_localizedName))
+        {
+          return (m_localizedName);
+        }
+        return (m_name);
+      }
+      protected virtual void Dispose(bool disposing)
+      {
+        // Nothing to release
+      }
+      //////////////////
+      // Member variables
+      //////////////////
+      int m_deviceId;
+      bool m_isCaptureDevice;
+      bool m_isRenderDevice;
+      bool m_isScreenCaptureDevice;
+      int m_monitorIndex;
+      bool m_isTestPictureDevice;
+      int m_xOffset;
+      int m_yOffset;
+      string m_name;
+      string m_localizedName;
+      string m_driver;
+      List<UccSipVideoFormat> m_videoFormatsAll;
+      List<UccSipVideoFormat> m_videoFormatsFiltered;
+      public void Dispose()
+      {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+      }
+    }
+}

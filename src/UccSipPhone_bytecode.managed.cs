@@ -1,0 +1,207 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using AudioDeviceUtil;
+
+internal partial class Module1 {
+    [DllImport("kernel32.dll", EntryPoint = "WaitForSingleObject", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [PreserveSig]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static uint WaitForSingleObject(void* p0, uint p1);
+
+    [DllImport("user32.dll", EntryPoint = "PostThreadMessageA", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [PreserveSig]
+    [SuppressUnmanagedCodeSecurity]
+    internal extern static int PostThreadMessageA(uint p0, uint p1, ulong p2, long p3);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [PreserveSig]
+    [SuppressUnmanagedCodeSecurity]
+    internal extern static int pjsua_vid_preview_stop(int p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [PreserveSig]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static int pjsua_conf_get_signal_level_avg(int p0, double* p1, double* p2, double* p3, double* p4, uint* p5, uint* p6);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [PreserveSig]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static int pjsua_conf_get_signal_level(int p0, uint* p1, uint* p2);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [PreserveSig]
+    [SuppressUnmanagedCodeSecurity]
+    internal extern static int pjsua_conf_adjust_rx_level(int p0, float p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [PreserveSig]
+    [SuppressUnmanagedCodeSecurity]
+    internal extern static int pjsua_conf_adjust_tx_level(int p0, float p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [PreserveSig]
+    [SuppressUnmanagedCodeSecurity]
+    internal extern static int pjsua_acc_set_online_status(int p0, int p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [PreserveSig]
+    [SuppressUnmanagedCodeSecurity]
+    internal extern static int pjsua_start();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [PreserveSig]
+    [SuppressUnmanagedCodeSecurity]
+    internal extern static int pjsua_acc_del(int p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [PreserveSig]
+    [SuppressUnmanagedCodeSecurity]
+    internal extern static int pjsua_call_is_active(int p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [PreserveSig]
+    [SuppressUnmanagedCodeSecurity]
+    internal extern static uint pjsua_call_get_max_count();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [PreserveSig]
+    [SuppressUnmanagedCodeSecurity]
+    internal extern static int pjsua_call_get_conf_port(int p0);
+
+    internal unsafe static int OnPropertyValueChanged(CMMNotificationClient* e, char* pwstrDeviceId, _tagpropertykey key) => 0;
+
+    internal unsafe static void StopMouseHook() { if (g_dwMouseHookThreadId != 0 && g_hMouseHookThread != null) { Module1.PostThreadMessageA(g_dwMouseHookThreadId, 18u, 0ul, 0L); Module1.WaitForSingleObject(g_hMouseHookThread, 10000u); g_hMouseHookThread = null; } }
+
+    internal static int find_next_call()
+    {
+        int maxCount = (int)Module1.pjsua_call_get_max_count();
+        for (int i = current_call + 1; i < maxCount; i++)
+        {
+            if (Module1.pjsua_call_is_active(i) != 0)
+            {
+                current_call = i;
+                return 1;
+            }
+        }
+        for (int i = 0; i < current_call; i++)
+        {
+            if (Module1.pjsua_call_is_active(i) != 0)
+            {
+                current_call = i;
+                return 1;
+            }
+        }
+        current_call = -1;
+        return 0;
+    }
+
+    internal static void calc_remote_mouse_position(int videoWidth, int videoHeight, int windowWidth, int windowHeight, int mouseX, int mouseY, ref int remoteMouseX, ref int remoteMouseY)
+    {
+        if (windowWidth != 0 && windowHeight != 0)
+        {
+            remoteMouseX = (int)((double)videoWidth * (double)mouseX / (double)windowWidth);
+            remoteMouseY = (int)((double)videoHeight * (double)mouseY / (double)windowHeight);
+        }
+        else
+        {
+            remoteMouseX = mouseX;
+            remoteMouseY = mouseY;
+        }
+    }
+
+    internal static int app_main()
+    {
+        int num = Module1.pjsua_start();
+        if (num != 0)
+        {
+            app_destroy();
+            return num;
+        }
+        return 0;
+    }
+
+    internal static int reCreateTransports()
+    {
+        DestroyTransportsAndLocalAccounts();
+        return CreateTransportsAndLocalAccounts();
+    }
+
+    internal static int removeAccount(int accountId)
+    {
+        Module1.pjsua_acc_set_online_status(accountId, 0);
+        return Module1.pjsua_acc_del(accountId);
+    }
+
+    internal static void play_2ndCallNotification(int acc_id, int call_id)
+    {
+        play_second_call_tone(call_id);
+    }
+
+    internal static void adjust_tx_level(int call_id, float level)
+    {
+        int num = Module1.pjsua_call_get_conf_port(call_id);
+        if (num != -1)
+        {
+            Module1.pjsua_conf_adjust_tx_level(num, level);
+        }
+    }
+
+    internal static void adjust_rx_level(int call_id, float level)
+    {
+        int num = Module1.pjsua_call_get_conf_port(call_id);
+        if (num != -1)
+        {
+            Module1.pjsua_conf_adjust_rx_level(num, level);
+        }
+    }
+
+    internal unsafe static int get_signal_level(int call_id, uint* tx_level, uint* rx_level)
+    {
+        int num = Module1.pjsua_call_get_conf_port(call_id);
+        if (num == -1)
+        {
+            return -1;
+        }
+        return Module1.pjsua_conf_get_signal_level(num, tx_level, rx_level);
+    }
+
+    internal unsafe static int get_signal_level(int call_id, double* tx_levelDb, double* rx_levelDb, double* tx_levelDbPeak, double* rx_levelDbPeak, uint* tx_levelPeak, uint* rx_levelPeak)
+    {
+        int num = Module1.pjsua_call_get_conf_port(call_id);
+        if (num == -1)
+        {
+            return -1;
+        }
+        return Module1.pjsua_conf_get_signal_level_avg(num, tx_levelDb, rx_levelDb, tx_levelDbPeak, rx_levelDbPeak, tx_levelPeak, rx_levelPeak);
+    }
+
+    internal static void ClosePreviewWindow(int captureDeviceId)
+    {
+        if (captureDeviceId != -1)
+        {
+            Module1.pjsua_vid_preview_stop(captureDeviceId);
+            preview_capture_dev_id = ((captureDeviceId != preview_capture_dev_id) ? preview_capture_dev_id : (-1));
+        }
+    }
+
+    internal static void ClosePreviewWindow()
+    {
+        int num = preview_capture_dev_id;
+        if (preview_capture_dev_id != -1)
+        {
+            Module1.pjsua_vid_preview_stop(preview_capture_dev_id);
+            preview_capture_dev_id = ((num != preview_capture_dev_id) ? preview_capture_dev_id : (-1));
+        }
+    }
+
+    internal static void SetTemporarilyUnavailable([MarshalAs(UnmanagedType.U1)] bool temporarilyUnavailable)
+    {
+        global_temporarilyUnavailable = temporarilyUnavailable;
+    }
+
+    internal static void AsyncInvokeCompleted(IAsyncResult ar) { }
+}
