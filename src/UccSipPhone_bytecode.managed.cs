@@ -6,68 +6,66 @@ using AudioDeviceUtil;
 
 internal partial class Module1 {
     [DllImport("kernel32.dll", EntryPoint = "WaitForSingleObject", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static uint WaitForSingleObject(void* p0, uint p1);
 
     [DllImport("user32.dll", EntryPoint = "PostThreadMessageA", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
     internal extern static int PostThreadMessageA(uint p0, uint p1, ulong p2, long p3);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
     internal extern static int pjsua_vid_preview_stop(int p0);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static int pjsua_conf_get_signal_level_avg(int p0, double* p1, double* p2, double* p3, double* p4, uint* p5, uint* p6);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static int pjsua_conf_get_signal_level(int p0, uint* p1, uint* p2);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
     internal extern static int pjsua_conf_adjust_rx_level(int p0, float p1);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
     internal extern static int pjsua_conf_adjust_tx_level(int p0, float p1);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
     internal extern static int pjsua_acc_set_online_status(int p0, int p1);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
     internal extern static int pjsua_start();
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
     internal extern static int pjsua_acc_del(int p0);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
     internal extern static int pjsua_call_is_active(int p0);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
     internal extern static uint pjsua_call_get_max_count();
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
     internal extern static int pjsua_call_get_conf_port(int p0);

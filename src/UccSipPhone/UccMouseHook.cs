@@ -35,7 +35,7 @@ namespace UccSipPhone
 
         protected virtual void Dispose(bool disposing)
         {
-            if (!disposing)
+            if (disposing)
             {
                 Module1.StopMouseHook();
 

@@ -104,6 +104,16 @@ public partial class UccSipAudioDevice : IDisposable
   {
     // Nothing to release
   }
+
+  private unsafe void Init(pjmedia_aud_dev_info* deviceInfo, int deviceId)
+  {
+    m_name = new string(deviceInfo->name);
+    m_friendlyName = m_name;
+    m_hasMicrophone = deviceInfo->input_count > 0;
+    m_hasSpeaker = deviceInfo->output_count > 0;
+    m_pjSuaDeviceId = deviceId;
+    m_isPluggedIn = true;
+  }
   //
   #endregion
 

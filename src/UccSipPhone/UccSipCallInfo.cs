@@ -1,6 +1,7 @@
 namespace UccSipPhone
 {
   using System;
+  using System.Runtime.InteropServices;
 
     public partial class UccSipCallInfo : IDisposable
     {
@@ -230,6 +231,45 @@ namespace UccSipPhone
       protected virtual void Dispose(bool disposing)
       {
         // Nothing to release
+      }
+
+      private unsafe void Init(pjsua_call_info* callInfo, bool autoAnswer, int autoAnswerTimeout, int asteriskHangupCauseCode, std.cs* uciCallId, std.cs* uciCallIdSwitchPhone, std.cs* alertInfoHeaderValue, std.cs* assertedIdentity, bool isUsingSrtp, int hWndPeer, int width, int height, bool receivingVideo, int captureDevice, bool transmittingVideo)
+      {
+        // PjSua call info
+        m_pjsua_acc_id = callInfo->acc_id;
+        m_pjsua_call_id = callInfo->id;
+        m_pjsua_callState = callInfo->state;
+        m_pjsua_callReason = callInfo->last_status;
+        m_pjsua_audioState = callInfo->media_status;
+        m_sipCallId = Marshal.PtrToStringUTF8((IntPtr)callInfo->call_id.ptr, (int)callInfo->call_id.slen);
+        m_isUsingSrtp = isUsingSrtp;
+        m_autoAnswer = autoAnswer;
+        m_autoAnswerTimeout = autoAnswerTimeout;
+        m_asteriskHangupCauseCode = asteriskHangupCauseCode;
+        // Header values
+        m_uciCallId = ToManagedString(uciCallId);
+        m_uciCallIdSwitchPhone = ToManagedString(uciCallIdSwitchPhone);
+        m_alertInfoHeaderValue = ToManagedString(alertInfoHeaderValue);
+        m_assertedIdentityValue = ToManagedString(assertedIdentity);
+        // video ...
+        m_hWndPeer = hWndPeer;
+        m_wndPeerWidth = width;
+        m_wndPeerHeight = height;
+        m_receivingVideo = receivingVideo;
+        m_captureDevice = captureDevice;
+        m_transmittingVideo = transmittingVideo;
+        m_createdTimestamp = DateTime.Now;
+      }
+
+      // A null pointer means the header is absent
+      private static unsafe string ToManagedString(std.cs* value)
+      {
+        if (value == null)
+        {
+          return null;
+        }
+        sbyte* text = (value->_Myres < 16) ? value->_Buf : value->_Ptr;
+        return Marshal.PtrToStringUTF8((IntPtr)text, (int)value->_Mysize);
       }
       //////////////////
       // Member variables

@@ -77,6 +77,103 @@ namespace UccSipPhone
 
 		private Logger m_logger;
 
+		static UccSipUserAgent()
+		{
+			m_lock = new object();
+		}
+
+		/// <summary>
+		/// The stack is process-wide: the first agent brings it up (SIP transport and its local
+		/// account, RTP ports from ownRtpPortStart on) and the others share it and its account.
+		/// </summary>
+		public unsafe UccSipUserAgent(int ownRtpPortStart, int ownRtpPortRange, [MarshalAs(UnmanagedType.U1)] bool isHeadlessClient)
+		{
+			m_logger = LogManager.GetCurrentClassLogger();
+			m_ownRtpPortStart = ownRtpPortStart;
+			m_ownRtpPortRange = ownRtpPortRange;
+			m_isHeadlesClient = isHeadlessClient;
+			lock (m_lock)
+			{
+				if (!m_isUserAgentInitialized)
+				{
+					int status = Module1.pjsua_create();
+					if (status == 0)
+					{
+						status = Module1.pjsua_init(null, null, null);
+					}
+					if (status == 0)
+					{
+						status = Module1.CreateTransportsAndLocalAccounts();
+					}
+					if (status == 0)
+					{
+						pjsua_transport_config rtpConfig = new pjsua_transport_config { port = (uint)m_ownRtpPortStart, port_range = (uint)m_ownRtpPortRange };
+						status = Module1.pjsua_media_transports_create(&rtpConfig);
+					}
+					if (status == 0)
+					{
+						status = Module1.app_main();
+					}
+					if (status != 0)
+					{
+						m_logger.Error("pjsua start failed: {0}", status);
+						Module1.app_destroy();
+						throw new ExternalException("pjsua start failed", status);
+					}
+					m_isUserAgentInitialized = true;
+				}
+				RegisterThreadWithPjLib();
+				m_accountId = Module1.pjsua_acc_get_default();
+			}
+		}
+
+		/// <summary>
+		/// Takes the stack down, for every agent.
+		/// </summary>
+		private unsafe void ens()
+		{
+			lock (m_lock)
+			{
+				if (!m_isUserAgentInitialized)
+				{
+					return;
+				}
+				RegisterThreadWithPjLib();
+				Module1.DestroyTransportsAndLocalAccounts();
+				Module1.app_destroy();
+				m_isUserAgentInitialized = false;
+				// PJLIB is gone, and with it its use of the registered threads' descriptors.
+				while (m_ppjThreadInfos != null)
+				{
+					PjThreadInfo* next = m_ppjThreadInfos->next;
+					NativeMemory.Free(m_ppjThreadInfos);
+					m_ppjThreadInfos = next;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Registers the calling thread with PJLIB unless it is known there already.
+		/// </summary>
+		private static unsafe void RegisterThreadWithPjLib()
+		{
+			lock (m_lock)
+			{
+				if (Module1.pj_thread_is_registered() != 0)
+				{
+					return;
+				}
+				PjThreadInfo* threadInfo = (PjThreadInfo*)NativeMemory.AllocZeroed((nuint)sizeof(PjThreadInfo));
+				threadInfo->next = m_ppjThreadInfos;
+				m_ppjThreadInfos = threadInfo;
+				int status = Module1.pj_thread_register(null, threadInfo->desc, &threadInfo->thread);
+				if (status != 0)
+				{
+					throw new ExternalException("pj_thread_register", status);
+				}
+			}
+		}
+
 		public void OnIncomingCall(UccSipCallInfo sipCallInfo)
 		{
 			// Native callbacks arrive here for any account, so notices for another account are

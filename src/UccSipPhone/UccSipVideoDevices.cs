@@ -52,6 +52,16 @@ namespace UccSipPhone
       {
         // Nothing to release
       }
+
+      private unsafe void Init(pjmedia_video_format_detail* formatDetail)
+      {
+        m_width = (int)formatDetail->size.w;
+        m_height = (int)formatDetail->size.h;
+        m_fpsNum = formatDetail->fps.num;
+        m_fpsDenum = formatDetail->fps.denum;
+        m_bpsAverage = formatDetail->avg_bps;
+        m_bpsMax = formatDetail->max_bps;
+      }
       //////////////////
       // Member variables
       //////////////////
@@ -123,6 +133,27 @@ namespace UccSipPhone
       protected virtual void Dispose(bool disposing)
       {
         // Nothing to release
+      }
+
+      private unsafe void Init(pjmedia_vid_dev_info* deviceInfo, int deviceId)
+      {
+        m_deviceId = deviceId;
+        m_name = new string(deviceInfo->name);
+        m_driver = new string(deviceInfo->driver);
+        m_isCaptureDevice = (deviceInfo->dir & 1) != 0;
+        m_isRenderDevice = (deviceInfo->dir & 2) != 0;
+        m_videoFormatsAll = new List<UccSipVideoFormat>();
+        m_videoFormatsFiltered = new List<UccSipVideoFormat>();
+        for (int i = 0; i < deviceInfo->fmt_cnt; i++)
+        {
+          UccSipVideoFormat format = new UccSipVideoFormat(&deviceInfo->fmt[i].vid);
+          m_videoFormatsAll.Add(format);
+          // The device lists each size once per pixel format: the filtered list keeps the first
+          if (!m_videoFormatsFiltered.Exists(f => f.Width == format.Width && f.Height == format.Height && f.Fps == format.Fps))
+          {
+            m_videoFormatsFiltered.Add(format);
+          }
+        }
       }
       //////////////////
       // Member variables
