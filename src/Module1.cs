@@ -31,6 +31,11 @@ internal partial class Module1 {
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static void* CreateThread(void* p0, ulong p1, delegate* unmanaged[Cdecl]<void*, uint> p2, void* p3, uint p4, uint* p5);
 
+    [DllImport("kernel32.dll", EntryPoint = "CloseHandle", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [PreserveSig]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static int CloseHandle(void* p0);
+
     [DllImport("user32.dll", EntryPoint = "SetWindowsHookExA", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]

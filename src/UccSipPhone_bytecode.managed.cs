@@ -72,7 +72,7 @@ internal partial class Module1 {
 
     internal unsafe static int OnPropertyValueChanged(CMMNotificationClient* e, char* pwstrDeviceId, _tagpropertykey key) => 0;
 
-    internal unsafe static void StopMouseHook() { if (g_dwMouseHookThreadId != 0 && g_hMouseHookThread != null) { Module1.PostThreadMessageA(g_dwMouseHookThreadId, 18u, 0ul, 0L); Module1.WaitForSingleObject(g_hMouseHookThread, 10000u); g_hMouseHookThread = null; } }
+    internal unsafe static void StopMouseHook() { if (g_dwMouseHookThreadId != 0 && g_hMouseHookThread != null) { Module1.PostThreadMessageA(g_dwMouseHookThreadId, 18u, 0ul, 0L); Module1.WaitForSingleObject(g_hMouseHookThread, 10000u); Module1.CloseHandle(g_hMouseHookThread); g_hMouseHookThread = null; } }
 
     internal static int find_next_call()
     {

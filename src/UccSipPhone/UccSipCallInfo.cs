@@ -215,7 +215,7 @@ namespace UccSipPhone
         }
         if (!string.IsNullOrEmpty(sipCallInfo.m_uciCallIdSwitchPhone))
         {
-          m_uciCallId = sipCallInfo.m_uciCallIdSwitchPhone;
+          m_uciCallIdSwitchPhone = sipCallInfo.m_uciCallIdSwitchPhone;
         }
         m_asteriskHangupCauseCode = sipCallInfo.m_asteriskHangupCauseCode;
         // video ...

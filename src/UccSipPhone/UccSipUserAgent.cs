@@ -183,9 +183,10 @@ namespace UccSipPhone
 				return;
 			}
 			m_logger.Trace("OnIncomingCall for account {0}", sipCallInfo.PjSuaAccId);
-			if (!(m_incomingSipCallEvent == null))
+			IncomingSipCallEventHandler incomingSipCallEventHandler = m_incomingSipCallEvent;
+			if (!(incomingSipCallEventHandler == null))
 			{
-				m_incomingSipCallEvent(sipCallInfo);
+				incomingSipCallEventHandler(sipCallInfo);
 			}
 		}
 

@@ -1,7 +1,7 @@
 /*
  * Stand-in for kernel32.dll: not Windows, only the calls that UccSipPhone makes. Threads made by
- * CreateThread (their id is the system's thread id, as the user32.dll stand-in sees it), and
- * WaitForSingleObject on such a thread, with its timeout.
+ * CreateThread (their id is the system's thread id, as the user32.dll stand-in sees it),
+ * WaitForSingleObject on such a thread, with its timeout, and CloseHandle.
  */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -23,6 +23,7 @@ typedef struct thread {
     void *parameter;
     unsigned id;
     unsigned ended;
+    unsigned closed;
     pthread_mutex_t lock;
     pthread_cond_t changed;
 } thread;
@@ -35,16 +36,32 @@ static void set(thread *t, unsigned *field, unsigned value)
     pthread_mutex_unlock(&t->lock);
 }
 
+/* At the thread's end and at CloseHandle: the later of the two frees the thread. */
+static void finish(thread *t, unsigned *field)
+{
+    unsigned both;
+    pthread_mutex_lock(&t->lock);
+    *field = 1;
+    both = t->ended && t->closed;
+    pthread_cond_broadcast(&t->changed);
+    pthread_mutex_unlock(&t->lock);
+    if (both) {
+        pthread_mutex_destroy(&t->lock);
+        pthread_cond_destroy(&t->changed);
+        free(t);
+    }
+}
+
 static void *run(void *p)
 {
     thread *t = p;
     set(t, &t->id, (unsigned)syscall(SYS_gettid));
     t->start(t->parameter);
-    set(t, &t->ended, 1);
+    finish(t, &t->ended);
     return NULL;
 }
 
-/* The handle stays valid for the life of the process. */
+/* The handle stays valid until CloseHandle. */
 void *CreateThread(void *attributes, size_t stack_size, thread_start start, void *parameter, unsigned flags,
                    unsigned *thread_id)
 {
@@ -91,4 +108,12 @@ unsigned WaitForSingleObject(void *handle, unsigned milliseconds)
     rc = t->ended;
     pthread_mutex_unlock(&t->lock);
     return rc ? WAIT_OBJECT_0 : WAIT_TIMEOUT;
+}
+
+int CloseHandle(void *handle)
+{
+    if (handle == NULL)
+        return 0;
+    finish(handle, &((thread *)handle)->closed);
+    return 1;
 }

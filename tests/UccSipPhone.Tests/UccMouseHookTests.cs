@@ -34,7 +34,6 @@ namespace UccSipPhone.Tests
         {
             var hook = new UccMouseHook();
             hook.StartHook(Parent, MsgUp);
-            void* thread = Module1.g_hMouseHookThread;
 
             mouse_event(MOUSEEVENTF_MOVE | MOUSEEVENTF_ABSOLUTE, 0, 0, 0, 0);
             mouse_event(MOUSEEVENTF_MOVE, 10, 20, 0, 0);
@@ -48,7 +47,7 @@ namespace UccSipPhone.Tests
 
             hook.StopHook();
 
-            Assert.Equal(0u, Module1.WaitForSingleObject(thread, 0));
+            Assert.True(Module1.g_hMouseHook == null && Module1.g_hMouseHookThread == null);
             mouse_event(MOUSEEVENTF_LEFTUP, 0, 0, 0, 0);
             Assert.Null(Received());
         }
@@ -58,11 +57,10 @@ namespace UccSipPhone.Tests
         {
             var hook = new UccMouseHook();
             hook.StartHook(Parent, MsgUp);
-            void* thread = Module1.g_hMouseHookThread;
 
             hook.Dispose();
 
-            Assert.Equal(0u, Module1.WaitForSingleObject(thread, 0));
+            Assert.True(Module1.g_hMouseHook == null && Module1.g_hMouseHookThread == null);
             Assert.Equal(0, Module1.g_msgUp);
             mouse_event(MOUSEEVENTF_LEFTUP, 0, 0, 0, 0);
             Assert.Null(Received());

@@ -63,6 +63,12 @@ namespace UccSipPhone.Tests
             Assert.True(call.Disconnected);
             Assert.False(call.Ringing);
             Assert.Equal("uci-1", call.UciCallId);
+
+            std.cs switchPhoneId = StdString("uci-switch-2");
+            call.Update(CallInfo(1, 6, "abc@localhost", null, &switchPhoneId, null));
+
+            Assert.Equal("uci-1", call.UciCallId);
+            Assert.Equal("uci-switch-2", call.UciCallIdSwitchPhone);
         }
     }
 }

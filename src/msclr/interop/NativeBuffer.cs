@@ -16,6 +16,7 @@ namespace msclr.interop
         {
             // Call the native deleter
             Module1.marshal_context_deleter((void*)_ptr);
+            _ptr = null;
         }
 
         protected virtual unsafe void Dispose(bool disposing)
@@ -23,6 +24,7 @@ namespace msclr.interop
             if (disposing)
             {
                 Module1.marshal_context_deleter((void*)_ptr);
+                _ptr = null;
             }
             else
             {
