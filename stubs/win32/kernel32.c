@@ -28,20 +28,12 @@ typedef struct thread {
     pthread_cond_t changed;
 } thread;
 
+/* Sets a field of the thread: the later of its end and CloseHandle frees the thread. */
 static void set(thread *t, unsigned *field, unsigned value)
-{
-    pthread_mutex_lock(&t->lock);
-    *field = value;
-    pthread_cond_broadcast(&t->changed);
-    pthread_mutex_unlock(&t->lock);
-}
-
-/* At the thread's end and at CloseHandle: the later of the two frees the thread. */
-static void finish(thread *t, unsigned *field)
 {
     unsigned both;
     pthread_mutex_lock(&t->lock);
-    *field = 1;
+    *field = value;
     both = t->ended && t->closed;
     pthread_cond_broadcast(&t->changed);
     pthread_mutex_unlock(&t->lock);
@@ -57,7 +49,7 @@ static void *run(void *p)
     thread *t = p;
     set(t, &t->id, (unsigned)syscall(SYS_gettid));
     t->start(t->parameter);
-    finish(t, &t->ended);
+    set(t, &t->ended, 1);
     return NULL;
 }
 
@@ -114,6 +106,6 @@ int CloseHandle(void *handle)
 {
     if (handle == NULL)
         return 0;
-    finish(handle, &((thread *)handle)->closed);
+    set(handle, &((thread *)handle)->closed, 1);
     return 1;
 }
