@@ -8,7 +8,7 @@ namespace UccSipPhone
       //////////////////
       // Public API
       //////////////////
-      public unsafe UccSipCallInfo(pjsua_call_info* callInfo, bool autoAnswer, int autoAnswerTimeout, std.cs* uciCallId, std.cs* uciCallIdSwitchPhone, std.cs* alertInfoHeaderValue, std.cs* assertedIdentity, bool isUsingSrtp, int hWndPeer, int width, int height, bool receivingVideo, int captureDevice, bool transmittingVideo)
+      public unsafe UccSipCallInfo(pjsua_call_info* callInfo, bool autoAnswer, int autoAnswerTimeout, std.basic_string* uciCallId, std.basic_string* uciCallIdSwitchPhone, std.basic_string* alertInfoHeaderValue, std.basic_string* assertedIdentity, bool isUsingSrtp, int hWndPeer, int width, int height, bool receivingVideo, int captureDevice, bool transmittingVideo)
       {
         Init(callInfo, autoAnswer, autoAnswerTimeout, 0, uciCallId, uciCallIdSwitchPhone, alertInfoHeaderValue, assertedIdentity, isUsingSrtp, hWndPeer, width, height, receivingVideo, captureDevice, transmittingVideo);
       }
@@ -233,7 +233,7 @@ namespace UccSipPhone
         // Nothing to release
       }
 
-      private unsafe void Init(pjsua_call_info* callInfo, bool autoAnswer, int autoAnswerTimeout, int asteriskHangupCauseCode, std.cs* uciCallId, std.cs* uciCallIdSwitchPhone, std.cs* alertInfoHeaderValue, std.cs* assertedIdentity, bool isUsingSrtp, int hWndPeer, int width, int height, bool receivingVideo, int captureDevice, bool transmittingVideo)
+      private unsafe void Init(pjsua_call_info* callInfo, bool autoAnswer, int autoAnswerTimeout, int asteriskHangupCauseCode, std.basic_string* uciCallId, std.basic_string* uciCallIdSwitchPhone, std.basic_string* alertInfoHeaderValue, std.basic_string* assertedIdentity, bool isUsingSrtp, int hWndPeer, int width, int height, bool receivingVideo, int captureDevice, bool transmittingVideo)
       {
         // PjSua call info
         m_pjsua_acc_id = callInfo->acc_id;
@@ -262,7 +262,7 @@ namespace UccSipPhone
       }
 
       // A null pointer means the header is absent
-      private static unsafe string ToManagedString(std.cs* value)
+      private static unsafe string ToManagedString(std.basic_string* value)
       {
         if (value == null)
         {

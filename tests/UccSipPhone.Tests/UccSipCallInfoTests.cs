@@ -8,16 +8,16 @@ namespace UccSipPhone.Tests
     public unsafe class UccSipCallInfoTests
     {
         /// <summary>A native std::string: short text in its buffer, longer text behind its pointer.</summary>
-        internal static std.cs StdString(string value)
+        internal static std.basic_string StdString(string value)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(value);
-            var text = new std.cs { _Mysize = (ulong)bytes.Length, _Myres = (ulong)Math.Max(bytes.Length, 15) };
+            var text = new std.basic_string { _Mysize = (ulong)bytes.Length, _Myres = (ulong)Math.Max(bytes.Length, 15) };
             sbyte* target = bytes.Length < 16 ? text._Buf : text._Ptr = (sbyte*)Marshal.AllocHGlobal(bytes.Length);
             Marshal.Copy(bytes, 0, (IntPtr)target, bytes.Length);
             return text;
         }
 
-        internal static UccSipCallInfo CallInfo(int accountId, int state, string sipCallId, std.cs* uciCallId, std.cs* switchPhoneId, std.cs* alertInfo)
+        internal static UccSipCallInfo CallInfo(int accountId, int state, string sipCallId, std.basic_string* uciCallId, std.basic_string* switchPhoneId, std.basic_string* alertInfo)
         {
             fixed (byte* id = Encoding.UTF8.GetBytes(sipCallId))
             {
@@ -29,8 +29,8 @@ namespace UccSipPhone.Tests
         [Fact]
         public void BuiltFromTheStackInfoAndHeaders()
         {
-            std.cs uciCallId = StdString("uci-1");
-            std.cs alertInfo = StdString("<http://localhost/ring.wav>;info=alert-internal");
+            std.basic_string uciCallId = StdString("uci-1");
+            std.basic_string alertInfo = StdString("<http://localhost/ring.wav>;info=alert-internal");
 
             // 2: PJSIP_INV_STATE_INCOMING
             var call = CallInfo(1, 2, "abc@localhost", &uciCallId, null, &alertInfo);
@@ -54,7 +54,7 @@ namespace UccSipPhone.Tests
         [Fact]
         public void UpdateMergesANewerSnapshotAndKeepsTheCallIdWhenItHasNone()
         {
-            std.cs uciCallId = StdString("uci-1");
+            std.basic_string uciCallId = StdString("uci-1");
             var call = CallInfo(1, 2, "abc@localhost", &uciCallId, null, null);
 
             // 6: PJSIP_INV_STATE_DISCONNECTED
@@ -64,7 +64,7 @@ namespace UccSipPhone.Tests
             Assert.False(call.Ringing);
             Assert.Equal("uci-1", call.UciCallId);
 
-            std.cs switchPhoneId = StdString("uci-switch-2");
+            std.basic_string switchPhoneId = StdString("uci-switch-2");
             call.Update(CallInfo(1, 6, "abc@localhost", null, &switchPhoneId, null));
 
             Assert.Equal("uci-1", call.UciCallId);

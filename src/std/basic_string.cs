@@ -7,7 +7,7 @@ namespace std
     /// the capacity _Myres tells; _Mysize is the length.
     /// </summary>
     [StructLayout(LayoutKind.Explicit, Size = 32)]
-    public unsafe struct cs
+    public unsafe struct basic_string
     {
         [FieldOffset(0)]
         public fixed sbyte _Buf[16];
