@@ -70,7 +70,7 @@ internal partial class Module1 {
     [SuppressUnmanagedCodeSecurity]
     internal extern static int pjsua_call_get_conf_port(int p0);
 
-    internal unsafe static int OnPropertyValueChanged(CMMNotificationClient* e, char* pwstrDeviceId, _tagpropertykey key) => 0;
+    internal unsafe static int OnPropertyValueChanged(CMMNotificationClient* client, char* pwstrDeviceId, _tagpropertykey key) => 0;
 
     internal unsafe static void StopMouseHook() { if (g_dwMouseHookThreadId != 0 && g_hMouseHookThread != null) { Module1.PostThreadMessageA(g_dwMouseHookThreadId, 18u, 0ul, 0L); Module1.WaitForSingleObject(g_hMouseHookThread, 10000u); Module1.CloseHandle(g_hMouseHookThread); g_hMouseHookThread = null; } }
 
@@ -113,11 +113,11 @@ internal partial class Module1 {
 
     internal static int app_main()
     {
-        int num = Module1.pjsua_start();
-        if (num != 0)
+        int status = Module1.pjsua_start();
+        if (status != 0)
         {
             app_destroy();
-            return num;
+            return status;
         }
         return 0;
     }
@@ -141,40 +141,40 @@ internal partial class Module1 {
 
     internal static void adjust_tx_level(int call_id, float level)
     {
-        int num = Module1.pjsua_call_get_conf_port(call_id);
-        if (num != -1)
+        int confPort = Module1.pjsua_call_get_conf_port(call_id);
+        if (confPort != -1)
         {
-            Module1.pjsua_conf_adjust_tx_level(num, level);
+            Module1.pjsua_conf_adjust_tx_level(confPort, level);
         }
     }
 
     internal static void adjust_rx_level(int call_id, float level)
     {
-        int num = Module1.pjsua_call_get_conf_port(call_id);
-        if (num != -1)
+        int confPort = Module1.pjsua_call_get_conf_port(call_id);
+        if (confPort != -1)
         {
-            Module1.pjsua_conf_adjust_rx_level(num, level);
+            Module1.pjsua_conf_adjust_rx_level(confPort, level);
         }
     }
 
     internal unsafe static int get_signal_level(int call_id, uint* tx_level, uint* rx_level)
     {
-        int num = Module1.pjsua_call_get_conf_port(call_id);
-        if (num == -1)
+        int confPort = Module1.pjsua_call_get_conf_port(call_id);
+        if (confPort == -1)
         {
             return -1;
         }
-        return Module1.pjsua_conf_get_signal_level(num, tx_level, rx_level);
+        return Module1.pjsua_conf_get_signal_level(confPort, tx_level, rx_level);
     }
 
     internal unsafe static int get_signal_level(int call_id, double* tx_levelDb, double* rx_levelDb, double* tx_levelDbPeak, double* rx_levelDbPeak, uint* tx_levelPeak, uint* rx_levelPeak)
     {
-        int num = Module1.pjsua_call_get_conf_port(call_id);
-        if (num == -1)
+        int confPort = Module1.pjsua_call_get_conf_port(call_id);
+        if (confPort == -1)
         {
             return -1;
         }
-        return Module1.pjsua_conf_get_signal_level_avg(num, tx_levelDb, rx_levelDb, tx_levelDbPeak, rx_levelDbPeak, tx_levelPeak, rx_levelPeak);
+        return Module1.pjsua_conf_get_signal_level_avg(confPort, tx_levelDb, rx_levelDb, tx_levelDbPeak, rx_levelDbPeak, tx_levelPeak, rx_levelPeak);
     }
 
     internal static void ClosePreviewWindow(int captureDeviceId)
@@ -188,11 +188,11 @@ internal partial class Module1 {
 
     internal static void ClosePreviewWindow()
     {
-        int num = preview_capture_dev_id;
+        int captureDeviceId = preview_capture_dev_id;
         if (preview_capture_dev_id != -1)
         {
             Module1.pjsua_vid_preview_stop(preview_capture_dev_id);
-            preview_capture_dev_id = ((num != preview_capture_dev_id) ? preview_capture_dev_id : (-1));
+            preview_capture_dev_id = ((captureDeviceId != preview_capture_dev_id) ? preview_capture_dev_id : (-1));
         }
     }
 

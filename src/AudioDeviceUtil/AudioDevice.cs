@@ -67,7 +67,7 @@ namespace AudioDeviceUtil {
             return string.Format(@"{2}[{1}] {0}", FriendlyName, DeviceState, defaultMarker);
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] System.Boolean b) {
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] System.Boolean disposing) {
         }
 
         public void Dispose() {

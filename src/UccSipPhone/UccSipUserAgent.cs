@@ -130,7 +130,7 @@ namespace UccSipPhone
 		/// <summary>
 		/// Takes the stack down, for every agent.
 		/// </summary>
-		private unsafe void ens()
+		private unsafe void DestroyStack()
 		{
 			lock (m_lock)
 			{
@@ -518,7 +518,7 @@ namespace UccSipPhone
 			// When called with false, nothing is released here.
 			if (disposing)
 			{
-				ens();
+				DestroyStack();
 			}
 		}
 

@@ -26,9 +26,9 @@ namespace msclr.interop
         /// <summary>
         /// There is no finalizer, so cleanup only happens through an explicit Dispose.
         /// </summary>
-        protected virtual void Dispose(bool b)
+        protected virtual void Dispose(bool disposing)
         {
-            if (b)
+            if (disposing)
             {
                 CleanUp();
             }
