@@ -101,8 +101,8 @@ internal partial class Module1 {
     {
         if (windowWidth != 0 && windowHeight != 0)
         {
-            remoteMouseX = (int)((double)videoWidth * (double)mouseX / (double)windowWidth);
-            remoteMouseY = (int)((double)videoHeight * (double)mouseY / (double)windowHeight);
+            remoteMouseX = (int)((double)videoWidth * mouseX / windowWidth);
+            remoteMouseY = (int)((double)videoHeight * mouseY / windowHeight);
         }
         else
         {

@@ -311,7 +311,7 @@ internal partial class Module1 {
         {
             // lParam points to an MSLLHOOKSTRUCT, which starts with the pointer's POINT
             int* pt = (int*)lParam;
-            Module1.PostMessageA((void*)g_parentWindowHandle, (uint)g_msgUp, wParam, (long)(uint)((ushort)pt[0] | ((ushort)pt[1] << 16)));
+            Module1.PostMessageA((void*)g_parentWindowHandle, (uint)g_msgUp, wParam, (uint)((ushort)pt[0] | ((ushort)pt[1] << 16)));
         }
         return Module1.CallNextHookEx(g_hMouseHook, nCode, wParam, lParam);
     }

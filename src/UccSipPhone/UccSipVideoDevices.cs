@@ -34,8 +34,8 @@ namespace UccSipPhone
       {
         get
         {
-          if (m_fpsDenum == 0) return (float)m_fpsNum;
-          else return (((float)m_fpsNum) / ((float)m_fpsDenum));
+          if (m_fpsDenum == 0) return m_fpsNum;
+          else return (((float)m_fpsNum) / m_fpsDenum);
         }
       }
       [DataMember()]

@@ -17,12 +17,12 @@ namespace std
         /// </summary>
         public static unsafe void CopyFrom(exception_ptr* target, exception_ptr* source)
         {
-            Module1.__ExceptionPtrCopy((void*)target, (void*)source);
+            Module1.__ExceptionPtrCopy(target, source);
         }
 
         public static unsafe void Destroy(exception_ptr* target)
         {
-            Module1.__ExceptionPtrDestroy((void*)target);
+            Module1.__ExceptionPtrDestroy(target);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace msclr.interop
         private unsafe void ReleaseBuffer()
         {
             // Call the native deleter
-            Module1.marshal_context_deleter((void*)_ptr);
+            Module1.marshal_context_deleter(_ptr);
             _ptr = null;
         }
 
@@ -23,7 +23,7 @@ namespace msclr.interop
         {
             if (disposing)
             {
-                Module1.marshal_context_deleter((void*)_ptr);
+                Module1.marshal_context_deleter(_ptr);
                 _ptr = null;
             }
             else

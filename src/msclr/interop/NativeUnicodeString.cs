@@ -13,8 +13,7 @@ namespace msclr.interop
         /// </summary>
         public unsafe NativeUnicodeString(char** _to_object, string _from_object)
         {
-            IntPtr _ip = Marshal.StringToHGlobalUni(_from_object);
-            this._ip = _ip;
+            this._ip = Marshal.StringToHGlobalUni(_from_object);
             *_to_object = (char*)this._ip.ToPointer();
         }
 
