@@ -8,42 +8,42 @@ internal partial class Module1 {
     [DllImport("kernel32.dll", EntryPoint = "WaitForSingleObject", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static uint WaitForSingleObject(void* p0, uint p1);
+    internal unsafe extern static uint WaitForSingleObject(void* hHandle, uint dwMilliseconds);
 
     [DllImport("user32.dll", EntryPoint = "PostThreadMessageA", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static int PostThreadMessageA(uint p0, uint p1, ulong p2, long p3);
+    internal extern static int PostThreadMessageA(uint idThread, uint Msg, ulong wParam, long lParam);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static int pjsua_vid_preview_stop(int p0);
+    internal extern static int pjsua_vid_preview_stop(int id);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int pjsua_conf_get_signal_level_avg(int p0, double* p1, double* p2, double* p3, double* p4, uint* p5, uint* p6);
+    internal unsafe extern static int pjsua_conf_get_signal_level_avg(int slot, double* tx_levelDb, double* rx_levelDb, double* tx_levelDbPeak, double* rx_levelDbPeak, uint* tx_levelPeak, uint* rx_levelPeak);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int pjsua_conf_get_signal_level(int p0, uint* p1, uint* p2);
+    internal unsafe extern static int pjsua_conf_get_signal_level(int slot, uint* tx_level, uint* rx_level);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static int pjsua_conf_adjust_rx_level(int p0, float p1);
+    internal extern static int pjsua_conf_adjust_rx_level(int slot, float level);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static int pjsua_conf_adjust_tx_level(int p0, float p1);
+    internal extern static int pjsua_conf_adjust_tx_level(int slot, float level);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static int pjsua_acc_set_online_status(int p0, int p1);
+    internal extern static int pjsua_acc_set_online_status(int acc_id, int is_online);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
@@ -53,12 +53,12 @@ internal partial class Module1 {
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static int pjsua_acc_del(int p0);
+    internal extern static int pjsua_acc_del(int acc_id);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static int pjsua_call_is_active(int p0);
+    internal extern static int pjsua_call_is_active(int call_id);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
@@ -68,7 +68,7 @@ internal partial class Module1 {
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static int pjsua_call_get_conf_port(int p0);
+    internal extern static int pjsua_call_get_conf_port(int call_id);
 
     internal unsafe static int OnPropertyValueChanged(CMMNotificationClient* client, char* pwstrDeviceId, _tagpropertykey key) => 0;
 

@@ -29,37 +29,37 @@ internal partial class Module1 {
     [DllImport("kernel32.dll", EntryPoint = "CreateThread", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void* CreateThread(void* p0, ulong p1, delegate* unmanaged[Cdecl]<void*, uint> p2, void* p3, uint p4, uint* p5);
+    internal unsafe extern static void* CreateThread(void* lpThreadAttributes, ulong dwStackSize, delegate* unmanaged[Cdecl]<void*, uint> lpStartAddress, void* lpParameter, uint dwCreationFlags, uint* lpThreadId);
 
     [DllImport("kernel32.dll", EntryPoint = "CloseHandle", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int CloseHandle(void* p0);
+    internal unsafe extern static int CloseHandle(void* hObject);
 
     [DllImport("user32.dll", EntryPoint = "SetWindowsHookExA", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void* SetWindowsHookExA(int p0, delegate* unmanaged[Cdecl]<int, ulong, long, long> p1, void* p2, uint p3);
+    internal unsafe extern static void* SetWindowsHookExA(int idHook, delegate* unmanaged[Cdecl]<int, ulong, long, long> lpfn, void* hmod, uint dwThreadId);
 
     [DllImport("user32.dll", EntryPoint = "CallNextHookEx", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static long CallNextHookEx(void* p0, int p1, ulong p2, long p3);
+    internal unsafe extern static long CallNextHookEx(void* hhk, int nCode, ulong wParam, long lParam);
 
     [DllImport("user32.dll", EntryPoint = "UnhookWindowsHookEx", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int UnhookWindowsHookEx(void* p0);
+    internal unsafe extern static int UnhookWindowsHookEx(void* hhk);
 
     [DllImport("user32.dll", EntryPoint = "GetMessageA", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int GetMessageA(void* p0, void* p1, uint p2, uint p3);
+    internal unsafe extern static int GetMessageA(void* lpMsg, void* hWnd, uint wMsgFilterMin, uint wMsgFilterMax);
 
     [DllImport("user32.dll", EntryPoint = "PostMessageA", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int PostMessageA(void* p0, uint p1, ulong p2, long p3);
+    internal unsafe extern static int PostMessageA(void* hWnd, uint Msg, ulong wParam, long lParam);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
@@ -69,7 +69,7 @@ internal partial class Module1 {
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int pjsua_init(void* p0, void* p1, void* p2);
+    internal unsafe extern static int pjsua_init(void* ua_cfg, void* log_cfg, void* media_cfg);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
@@ -79,22 +79,22 @@ internal partial class Module1 {
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int pjsua_transport_create(int p0, pjsua_transport_config* p1, int* p2);
+    internal unsafe extern static int pjsua_transport_create(int type, pjsua_transport_config* cfg, int* p_id);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static int pjsua_transport_close(int p0, int p1);
+    internal extern static int pjsua_transport_close(int id, int force);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int pjsua_enum_transports(int* p0, uint* p1);
+    internal unsafe extern static int pjsua_enum_transports(int* id, uint* count);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int pjsua_acc_add_local(int p0, int p1, int* p2);
+    internal unsafe extern static int pjsua_acc_add_local(int tid, int is_default, int* p_acc_id);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
@@ -104,12 +104,12 @@ internal partial class Module1 {
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int pjsua_enum_accounts(int* p0, uint* p1);
+    internal unsafe extern static int pjsua_enum_accounts(int* ids, uint* count);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int pjsua_media_transports_create(pjsua_transport_config* p0);
+    internal unsafe extern static int pjsua_media_transports_create(pjsua_transport_config* cfg);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
@@ -119,42 +119,42 @@ internal partial class Module1 {
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int pj_thread_register(sbyte* p0, long* p1, void** p2);
+    internal unsafe extern static int pj_thread_register(sbyte* thread_name, long* desc, void** thread);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int pjsua_get_snd_dev(int* p0, int* p1);
+    internal unsafe extern static int pjsua_get_snd_dev(int* capture_dev, int* playback_dev);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static int pjsua_set_snd_dev(int p0, int p1);
+    internal extern static int pjsua_set_snd_dev(int capture_dev, int playback_dev);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void* pjsua_pool_create(sbyte* p0, ulong p1, ulong p2);
+    internal unsafe extern static void* pjsua_pool_create(sbyte* name, ulong init_size, ulong increment);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int pjmedia_tonegen_create(void* p0, uint p1, uint p2, uint p3, uint p4, uint p5, void** p6);
+    internal unsafe extern static int pjmedia_tonegen_create(void* pool, uint clock_rate, uint channel_count, uint samples_per_frame, uint bits_per_sample, uint options, void** p_port);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int pjmedia_tonegen_play(void* p0, uint p1, pjmedia_tone_desc* p2, uint p3);
+    internal unsafe extern static int pjmedia_tonegen_play(void* tonegen, uint count, pjmedia_tone_desc* tones, uint options);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int pjsua_conf_add_port(void* p0, void* p1, int* p2);
+    internal unsafe extern static int pjsua_conf_add_port(void* pool, void* port, int* p_id);
 
     [DllImport("pjsua", CallingConvention = CallingConvention.Cdecl)]
     [PreserveSig]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static int pjsua_conf_connect(int p0, int p1);
+    internal extern static int pjsua_conf_connect(int source, int sink);
 
     internal static int app_destroy()
     {
